@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using Microsoft.Xna.Framework;
@@ -13,52 +12,85 @@ namespace MirrorMatch.Tests
     /// <summary>
     /// Runs the real game, as Program.Main does, on one dedicated thread: MonoGame binds its GL
     /// context to the first thread that touches it, so every MonoGame call of the tests goes there.
+    /// One game serves all tests, and a new one starts only when a test has ended the last: Mesa's
+    /// GLX crashes when SDL, shut down by Dispose, makes a GL context for the next game, and games
+    /// left undisposed use up the GL contexts after a few.
     /// </summary>
     static class GameHost
     {
-        static readonly BlockingCollection<Action> work = new BlockingCollection<Action>();
+        static readonly object gate = new object();
+        static Func<MirrorMatch, int, bool> job;
+        static Exception error;
+        static int frames;
+        static ManualResetEventSlim done;
 
         static GameHost()
         {
-            Thread thread = new Thread(() => { foreach (Action action in work.GetConsumingEnumerable()) action(); });
+            Thread thread = new Thread(() =>
+            {
+                while (true)
+                {
+                    MirrorMatch game = new MirrorMatch();
+                    game.Components.Add(new Probe(game));
+                    try
+                    {
+                        game.Run();
+                    }
+                    catch (Exception e)
+                    {
+                        Finish(e);
+                        return;
+                    }
+                    Finish(null);
+                }
+            });
             thread.IsBackground = true;
             thread.Start();
         }
 
         /// <summary>
-        /// Runs the game and calls onFrame after each drawn frame (states updated and drawn, into a
-        /// render target that Pixels reads) until it returns false, the game exits by itself, or
-        /// maxFrames have passed. Returns the number of frames drawn.
+        /// Calls onFrame on the game thread after each drawn frame (states updated and drawn, into a
+        /// render target that Pixels reads) until it returns false, the game exits, or maxFrames have
+        /// passed. Returns the number of frames drawn.
         /// </summary>
         public static int Play(Func<MirrorMatch, int, bool> onFrame, int maxFrames = 600)
         {
-            Exception error = null;
-            int frames = 0;
-            ManualResetEventSlim done = new ManualResetEventSlim();
-            work.Add(() =>
+            ManualResetEventSlim finished = new ManualResetEventSlim();
+            lock (gate)
             {
-                try
-                {
-                    // Not disposed: Mesa's GLX crashes when SDL, shut down by Dispose, makes a GL
-                    // context for the next game in the same process.
-                    MirrorMatch game = new MirrorMatch();
-                    game.Components.Add(new Probe(game, (frame) =>
-                    {
-                        frames = frame;
-                        return frame < maxFrames && onFrame(game, frame);
-                    }));
-                    game.Run();
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                }
-                done.Set();
-            });
-            done.Wait();
+                error = null;
+                frames = 0;
+                done = finished;
+                job = (game, frame) => frame < maxFrames && onFrame(game, frame);
+            }
+            Assert.True(finished.Wait(TimeSpan.FromSeconds(120)), "the game stopped drawing frames");
             if (error != null)
                 throw new Exception("The game failed: " + error.Message, error);
             return frames;
+        }
+
+        /// <summary>
+        /// Runs body on the game thread at the end of a drawn frame.
+        /// </summary>
+        public static void InGame(Action<MirrorMatch> body)
+        {
+            Play((game, frame) =>
+            {
+                body(game);
+                return false;
+            });
+        }
+
+        static void Finish(Exception e)
+        {
+            lock (gate)
+            {
+                if (job == null)
+                    return;
+                error = e;
+                job = null;
+                done.Set();
+            }
         }
 
         /// <summary>
@@ -93,13 +125,10 @@ namespace MirrorMatch.Tests
 
         class Probe : DrawableGameComponent
         {
-            readonly Func<int, bool> onFrame;
             RenderTarget2D target;
-            int frame;
 
-            public Probe(Game game, Func<int, bool> onFrame) : base(game)
+            public Probe(Game game) : base(game)
             {
-                this.onFrame = onFrame;
             }
 
             public override void Update(GameTime gameTime)
@@ -112,8 +141,22 @@ namespace MirrorMatch.Tests
 
             public override void Draw(GameTime gameTime)
             {
-                if (GraphicsDevice.GetRenderTargets().Length > 0 && !onFrame(++frame))
-                    Game.Exit();
+                Func<MirrorMatch, int, bool> current;
+                lock (gate)
+                    current = job;
+                if (current != null && GraphicsDevice.GetRenderTargets().Length > 0)
+                {
+                    try
+                    {
+                        frames++;
+                        if (!current((MirrorMatch)Game, frames))
+                            Finish(null);
+                    }
+                    catch (Exception e)
+                    {
+                        Finish(e);
+                    }
+                }
                 GraphicsDevice.SetRenderTarget(null);
             }
         }

@@ -16,7 +16,7 @@ namespace MirrorMatch.Tests
                 width = game.WindowWidth;
                 height = game.WindowHeight;
                 pixels = GameHost.Pixels(game);
-                return frame < 3;
+                return false;
             });
 
             Assert.Equal(new Color(.1f, .1f, .1f), pixels[5 * width + 5]);
@@ -32,7 +32,7 @@ namespace MirrorMatch.Tests
         {
             int frames = GameHost.Play((game, frame) =>
             {
-                if (frame == 3)
+                if (frame == 1)
                 {
                     GameHost.MoveMouse(game, game.WindowWidth / 2, (int)(3.1f * game.WindowHeight / 8));
                     GameHost.Xdo("mousedown 1");
@@ -41,7 +41,7 @@ namespace MirrorMatch.Tests
             }, 300);
             GameHost.Xdo("mouseup 1");
 
-            Assert.InRange(frames, 3, 299);
+            Assert.InRange(frames, 1, 299);
         }
     }
 }
