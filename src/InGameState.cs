@@ -73,6 +73,7 @@ namespace MirrorMatch
 
         public override void Cleanup()
         {
+            GameObjectManager.GetInstance().DynamicEntities.Remove(this.localPlayer);
         }
     }
 }

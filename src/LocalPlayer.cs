@@ -103,10 +103,10 @@ namespace MirrorMatch
                 RayIntersection result = cast.findClosestIntersection(float.MaxValue);
                 if (result == null)
                 {
-                    this.aim.Destination = this.Position - this.direction * 100000f;
+                    this.aim.Destination = this.Position + this.direction * 100000f;
                 }
                 else
-                    this.aim.Destination = this.Position - this.direction * result.T;
+                    this.aim.Destination = this.Position + this.direction * result.T;
                 this.aim.recalculateSize();
             }
             collideWithEntities();
