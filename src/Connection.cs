@@ -97,13 +97,8 @@ namespace MirrorMatch
 
         public void Cleanup()
         {
-            // Threads are aborted before the listener and client close.
+            // Stopping the listener ends the blocking accept, and with it the listening thread.
             this.hasConnection = false;
-
-            if (this.listenThread != null)
-                this.listenThread.Abort();
-            if (this.clientThread != null)
-                this.clientThread.Abort();
 
             if (this.tcpListener != null)
                 this.tcpListener.Stop();

@@ -407,6 +407,8 @@ namespace MirrorMatch
         public override void Cleanup()
         {
             if (connection != null) connection.Cleanup();
+            GameObjectManager.GetInstance().DynamicEntities.Remove(localPlayer);
+            GameObjectManager.GetInstance().DynamicEntities.Remove(onlinePlayer);
         }
     }
 }
