@@ -121,7 +121,6 @@ namespace MirrorMatch.Tests
             List<Vector2> points = null;
             GameHost.InGame((game) =>
             {
-                new InGameState();
                 GameObjectManager.GetInstance().initStaticTree(Vector2.Zero, new Vector2(1000, 1000));
                 GameObjectManager.GetInstance().setStaticEntities(LoadSvg(
                     "<path stroke=\"#ff0000\" d=\"M 100 100 V 900\"/><path stroke=\"#ff0000\" d=\"M 900 100 V 900\"/>"));

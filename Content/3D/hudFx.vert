@@ -1,5 +1,5 @@
 // HUD effect, vertex shader (GLSL 1.10): the quad's position times World, View and Proj.
-// vs_uniforms_vec4 holds World, View and Proj, four registers each; packed by HudFx.targets.
+// vs_uniforms_vec4 holds World, View and Proj, four registers each; packed by hudFx.targets.
 uniform vec4 vs_uniforms_vec4[12];
 uniform vec4 posFixup;
 attribute vec4 vs_v0;
