@@ -54,8 +54,15 @@ namespace MirrorMatch
                 // port. An endpoint text with no ':' makes IndexOf return -1 and Substring throw.
                 endpoint = endpoint.Substring(0, endpoint.IndexOf(':'));
 
-                // Connect to guest's listener
-                tcpClient = new TcpClient(endpoint, 1337);
+                // Connect to guest's listener; until it is open, try again on the next update.
+                try
+                {
+                    tcpClient = new TcpClient(endpoint, 1337);
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
 
                 // If this is not false when Cleanup is called then both connections will be closed. That would be bad because the connections are needed for the network game.
                 cleanupConnection = false;

@@ -65,16 +65,25 @@ namespace MirrorMatch
             ipTextField.Update(gameTime);
             idTextField.Update(gameTime);
 
-            // Enter is read as held, not as a fresh press; a TcpClient connect failure throws out
-            // of Update.
+            // Enter is read as held, not as a fresh press; after a failed connect the fields stay
+            // as they are and the next Enter tries again with the same listener.
             if (keyBoardState.IsKeyDown(Keys.Enter))
             {
                 // This side also listens on 1337 while connecting to the typed host on the same
                 // port.
-                this.connection = new Connection(1337);
+                if (this.connection == null)
+                    this.connection = new Connection(1337);
 
                 // get a client
-                TcpClient client = new TcpClient(ipTextField.GetText(), 1337);
+                TcpClient client;
+                try
+                {
+                    client = new TcpClient(ipTextField.GetText(), 1337);
+                }
+                catch (SocketException)
+                {
+                    return;
+                }
                 IPHostEntry e = Dns.GetHostEntry(Dns.GetHostName());
                 cleanupConnection = false;
 
