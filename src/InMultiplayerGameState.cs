@@ -3,6 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
@@ -126,8 +127,8 @@ namespace MirrorMatch
 
             if (localPlayer.UpdatePosition)
             {
-                moveUpdate = "<move pos_x='" + localPlayer.Position.X.ToString() + "' pos_y='" +
-                    localPlayer.Position.Y.ToString() + "'></move>";
+                moveUpdate = "<move pos_x='" + localPlayer.Position.X.ToString(CultureInfo.InvariantCulture) + "' pos_y='" +
+                    localPlayer.Position.Y.ToString(CultureInfo.InvariantCulture) + "'></move>";
                 localPlayer.UpdatePosition = false;
             }
 
@@ -137,9 +138,9 @@ namespace MirrorMatch
                 rayUpdate = "";
                 for (int i = 0; i < pointList.Count; i += 2)
                 {
-                    rayUpdate = rayUpdate + "<ray start_x='" + pointList.ElementAt(i).X.ToString() + "' start_y='" +
-                        pointList.ElementAt(i).Y.ToString() + "' end_x='" + pointList.ElementAt(i + 1).X.ToString() + "' end_y='" +
-                        pointList.ElementAt(i + 1).Y.ToString() + "'></ray>";
+                    rayUpdate = rayUpdate + "<ray start_x='" + pointList.ElementAt(i).X.ToString(CultureInfo.InvariantCulture) + "' start_y='" +
+                        pointList.ElementAt(i).Y.ToString(CultureInfo.InvariantCulture) + "' end_x='" + pointList.ElementAt(i + 1).X.ToString(CultureInfo.InvariantCulture) + "' end_y='" +
+                        pointList.ElementAt(i + 1).Y.ToString(CultureInfo.InvariantCulture) + "'></ray>";
                 }
             }
             else
@@ -149,21 +150,21 @@ namespace MirrorMatch
 
             if ((new Vector2(Mouse.GetState().X - prevMousePos.X, Mouse.GetState().Y - prevMousePos.Y).Length() > 0))
             {
-                dirUpdate = "<dir x='" + localPlayer.Direction.X.ToString() + "' y='" + localPlayer.Direction.Y.ToString() + "'></dir>";
+                dirUpdate = "<dir x='" + localPlayer.Direction.X.ToString(CultureInfo.InvariantCulture) + "' y='" + localPlayer.Direction.Y.ToString(CultureInfo.InvariantCulture) + "'></dir>";
 
             }
 
             if (localPlayer.UpdateHealth)
             {
                 healthUpdateLocal = "<hitplayer player_id='" + localPlayer.Id + "' hp='" +
-                    localPlayer.Health + "'></hitplayer>";
+                    localPlayer.Health.ToString(CultureInfo.InvariantCulture) + "'></hitplayer>";
                 localPlayer.UpdateHealth = false;
             }
 
             if (onlinePlayer.UpdateHealth)
             {
                 healthUpdateOnline = "<hitplayer player_id='" + onlinePlayer.Id + "' hp='" +
-                    onlinePlayer.Health + "'></hitplayer>";
+                    onlinePlayer.Health.ToString(CultureInfo.InvariantCulture) + "'></hitplayer>";
                 onlinePlayer.UpdateHealth = false;
             }
 
@@ -174,7 +175,7 @@ namespace MirrorMatch
             }
 
             scoreUpdate = "<score amount='" + localPlayer.scoreData.ScoreBoard[localPlayer.Id]
-                .ToString() + "'></score>";
+                .ToString(CultureInfo.InvariantCulture) + "'></score>";
 
             prevMousePos = new Vector2(Mouse.GetState().X, Mouse.GetState().Y);
 
@@ -233,9 +234,9 @@ namespace MirrorMatch
                                             {
                                                 reader.MoveToAttribute(i);
                                                 if (reader.Name == "pos_x")
-                                                    dummyPosX = Convert.ToSingle(reader.Value);
+                                                    dummyPosX = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "pos_y")
-                                                    dummyPosY = Convert.ToSingle(reader.Value);
+                                                    dummyPosY = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                             }
                                             onlinePlayer.Position = new Vector2(dummyPosX, dummyPosY);
                                         }
@@ -252,13 +253,13 @@ namespace MirrorMatch
                                             {
                                                 reader.MoveToAttribute(i);
                                                 if (reader.Name == "start_x")
-                                                    dummyPosX = Convert.ToSingle(reader.Value);
+                                                    dummyPosX = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "start_y")
-                                                    dummyPosY = Convert.ToSingle(reader.Value);
+                                                    dummyPosY = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "end_x")
-                                                    dummyRayX = Convert.ToSingle(reader.Value);
+                                                    dummyRayX = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "end_y")
-                                                    dummyRayY = Convert.ToSingle(reader.Value);
+                                                    dummyRayY = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "color")
                                                     rayColorString = reader.Value;
                                             }
@@ -275,7 +276,7 @@ namespace MirrorMatch
                                                 if (reader.Name == "player_id")
                                                     playerHitId = reader.Value;
                                                 else if (reader.Name == "hp")
-                                                    healthValue = Convert.ToSingle(reader.Value);
+                                                    healthValue = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                             }
                                             if (playerHitId == localPlayer.Id)
                                             {
@@ -294,9 +295,9 @@ namespace MirrorMatch
                                             {
                                                 reader.MoveToAttribute(i);
                                                 if (reader.Name == "x")
-                                                    dummyPosX = Convert.ToSingle(reader.Value);
+                                                    dummyPosX = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                                 else if (reader.Name == "y")
-                                                    dummyPosY = Convert.ToSingle(reader.Value);
+                                                    dummyPosY = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                             }
                                             onlinePlayer.Direction = new Vector2(dummyPosX, dummyPosY);
                                         }
@@ -308,7 +309,7 @@ namespace MirrorMatch
                                             {
                                                 reader.MoveToAttribute(i);
                                                 if (reader.Name == "amount")
-                                                    dummyPosX = Convert.ToSingle(reader.Value);
+                                                    dummyPosX = Convert.ToSingle(reader.Value, CultureInfo.InvariantCulture);
                                             }
                                             localPlayer.scoreData.ScoreBoard[onlinePlayer.Id] = dummyPosX;
                                         }
