@@ -3,6 +3,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Net;
 using System.Threading;
+using System.Threading.Tasks;
 using System.IO;
 using System.Xml.Serialization;
 
@@ -23,6 +24,7 @@ namespace MirrorMatch
         string latestMessage;
         NetworkStream networkStream;
         StreamReader streamReader;
+        Task<string> pendingLine;
 
         private byte[] buffer = new byte[8192];
 
@@ -76,11 +78,14 @@ namespace MirrorMatch
             {
                 // Before a client connects the stream is null; the resulting exception is
                 // swallowed and null returned.
-                if (this.networkStream.DataAvailable)
+                // One line is read at a time without blocking, lines already buffered by the
+                // reader included.
+                if (this.pendingLine == null)
+                    this.pendingLine = this.streamReader.ReadLineAsync();
+                if (this.pendingLine.IsCompleted)
                 {
-                    // ReadLine may block until a newline arrives even when only part of a line is
-                    // available.
-                    message = this.streamReader.ReadLine();
+                    message = this.pendingLine.Result;
+                    this.pendingLine = null;
 
                     if (message == "")
                     {
