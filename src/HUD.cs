@@ -72,7 +72,7 @@ namespace MirrorMatch
             this.mFX.Parameters["View"].SetValue(this.view);
             this.mFX.Parameters["Proj"].SetValue(this.proj);
             this.mFX.Parameters["gCircleCenter"].SetValue(this.mCircleCenter);
-            this.mFX.Parameters["gRightPoint"].SetValue(this.mCircleCenter);
+            this.mFX.Parameters["gRightPoint"].SetValue(this.mRightPoint);
 
         }
 
