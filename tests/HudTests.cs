@@ -7,7 +7,7 @@ namespace MirrorMatch.Tests
     public class HudTests
     {
         [Fact]
-        public void HealthRingIsFilledClockwiseFromTheTopToTheHealthRatio()
+        public void HealthRingIsFilledClockwiseFromTheRightPointToTheHealthRatio()
         {
             Color[] pixels = new Color[200 * 200];
             GameHost.Play((game, frame) =>
@@ -23,10 +23,10 @@ namespace MirrorMatch.Tests
                 return false;
             });
 
-            // The outer ring spans 34 to 40 pixels from the centre: its right side lies within
-            // half health, its left side past it.
-            Assert.NotEqual(0, pixels[100 * 200 + 137].A);
-            Assert.Equal(0, pixels[100 * 200 + 63].A);
+            // The outer ring spans 34 to 40 pixels from the centre: half health runs clockwise from
+            // the right point over the bottom, the top lies past it.
+            Assert.NotEqual(0, pixels[137 * 200 + 100].A);
+            Assert.Equal(0, pixels[63 * 200 + 100].A);
             Assert.Equal(0, pixels[100 * 200 + 100].A);
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -61,14 +62,95 @@ namespace MirrorMatch.Tests
             }
             Assert.Equal(new[] { "<move pos_x='1' pos_y='2'></move>", "second" }, messages);
 
+            // Cleanup freed the port. Lines that arrive together are each read, though no bytes
+            // follow them.
             Connection again = new Connection(1337);
+            messages.Clear();
             using (TcpClient client = ConnectWhenListening(1337))
             {
-                for (int i = 0; i < 100 && !again.isConnected(); i++)
+                Send(client, "first\nsecond");
+                for (int i = 0; i < 200 && messages.Count < 2; i++)
+                {
                     Thread.Sleep(10);
-                Assert.True(again.isConnected());
+                    string message = again.ReadMessage();
+                    if (message != null)
+                        messages.Add(message);
+                }
+                again.Cleanup();
             }
-            again.Cleanup();
+            Assert.Equal(new[] { "first", "second" }, messages);
+        }
+
+        static GameTime Frame(int frame)
+        {
+            return new GameTime(TimeSpan.FromMilliseconds(16 * frame), TimeSpan.FromMilliseconds(16));
+        }
+
+        [Fact]
+        public void CreateGameDialsBackOnceTheGuestListensAndStartsAsMaster()
+        {
+            GameHost.InGame((game) =>
+            {
+                CreateGameState state = new CreateGameState();
+                Connection connection = Field<Connection>(state, "connection");
+                using (TcpClient guest = ConnectWhenListening(1337))
+                {
+                    for (int i = 0; i < 100 && !connection.isConnected(); i++)
+                        Thread.Sleep(10);
+
+                    // On one machine the host dials back to its own port: with its listener
+                    // stopped, that is a guest whose listener is not open yet.
+                    Field<TcpListener>(connection, "tcpListener").Stop();
+                    state.Update(Frame(1));
+                    Assert.Null(state.NextState);
+
+                    TcpListener guestListener = new TcpListener(IPAddress.Any, 1337);
+                    guestListener.Start();
+                    state.Update(Frame(2));
+                    using (TcpClient dialedBack = guestListener.AcceptTcpClient())
+                    {
+                        guestListener.Stop();
+                        Assert.IsType<InMultiplayerGameState>(state.NextState);
+                        Assert.Equal("Master", Field<Player>(state.NextState, "localPlayer").Id);
+                        Field<TcpClient>(state, "tcpClient").Close();
+                        state.NextState.Cleanup();
+                    }
+                }
+            });
+        }
+
+        [Fact]
+        public void JoinGameStaysOnARefusedAddressAndStartsAsSlaveOnAListeningOne()
+        {
+            JoinGameState state = null;
+            bool stayedOnRefusal = false;
+            GameHost.Play((game, frame) =>
+            {
+                if (frame == 1)
+                {
+                    state = new JoinGameState();
+                    state.LoadContent();
+                    Field<XnaTextField>(state, "ipTextField").SetText("::1");
+                    GameHost.MoveMouse(game, 10, game.WindowHeight - 10);
+                    GameHost.Xdo("keydown Return");
+                    return true;
+                }
+                state.Update(Frame(frame));
+                if (frame == 30)
+                {
+                    // The state listens on 1337 for IPv4 only, so ::1 refuses.
+                    stayedOnRefusal = state.NextState == null;
+                    Field<XnaTextField>(state, "ipTextField").SetText("127.0.0.1");
+                }
+                return state.NextState == null;
+            }, 120);
+            GameHost.Xdo("keyup Return");
+
+            Assert.True(stayedOnRefusal);
+            Assert.IsType<InMultiplayerGameState>(state.NextState);
+            Assert.Equal("Slave", Field<Player>(state.NextState, "localPlayer").Id);
+            Field<TcpClient>(state.NextState, "client").Close();
+            GameHost.InGame((game) => state.NextState.Cleanup());
         }
 
         /// <summary>
@@ -135,12 +217,20 @@ namespace MirrorMatch.Tests
             int playersAfter = 0;
             GameHost.InGame((game) =>
             {
+                // Numbers go over the wire the same way whatever the regional settings.
+                CultureInfo before = CultureInfo.CurrentCulture;
+                CultureInfo commaCulture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+                commaCulture.NumberFormat.NumberDecimalSeparator = ",";
+                commaCulture.NumberFormat.NumberGroupSeparator = ".";
+                CultureInfo.CurrentCulture = commaCulture;
                 playersBefore = GameObjectManager.GetInstance().DynamicEntities.Count;
                 using (Match match = new Match())
                 {
                     Player local = match.Player("localPlayer");
                     Player online = match.Player("onlinePlayer");
                     List<Vector2> ray = Field<List<Vector2>>(match.State, "recvPointList");
+                    local.Position = new Vector2(60.5f, 70);
+                    local.UpdatePosition = true;
 
                     match.Receive("<move pos_x='300' pos_y='400'></move><dir x='0' y='1'></dir>" +
                         "<ray start_x='1' start_y='2' end_x='3' end_y='4'></ray>" +
@@ -158,10 +248,12 @@ namespace MirrorMatch.Tests
                     Assert.Equal(1, match.Score.VictoryBoard["Slave"]);
 
                     string sent = match.PeerIn.ReadLine();
+                    Assert.Contains("<move pos_x='60.5' pos_y='70'></move>", sent);
                     Assert.Contains("<raystop></raystop>", sent);
                     Assert.Contains("<score amount='0'></score>", sent);
                 }
                 playersAfter = GameObjectManager.GetInstance().DynamicEntities.Count;
+                CultureInfo.CurrentCulture = before;
             });
 
             Assert.Equal(playersBefore, playersAfter);
