@@ -260,22 +260,20 @@ namespace MirrorMatch
                 float c2 = Vector2.Dot((children[1].min + children[1].max) / 2 - ray.Origin, ray.Direction);
                 if (c1 < c2)
                 {
-                    // maxDistance is not passed down, so recursion always searches with the
-                    // default Single.MaxValue.
-                    RayIntersection result = children[0].getClosestIntersection(ray);
+                    RayIntersection result = children[0].getClosestIntersection(ray, maxDistance);
                     if (result != null)
                         return result;
-                    result = children[1].getClosestIntersection(ray);
+                    result = children[1].getClosestIntersection(ray, maxDistance);
                     if (result != null)
                         return result;
                     return null;
                 }
                 else
                 {
-                    RayIntersection result = children[1].getClosestIntersection(ray);
+                    RayIntersection result = children[1].getClosestIntersection(ray, maxDistance);
                     if (result != null)
                         return result;
-                    result = children[0].getClosestIntersection(ray);
+                    result = children[0].getClosestIntersection(ray, maxDistance);
                     if (result != null)
                         return result;
                     return null;
@@ -288,7 +286,7 @@ namespace MirrorMatch
                     RayIntersection intersection = entity.intersects(ray);
                     if (intersection != null)
                     {
-                        if (current == null || intersection.T < current.T)
+                        if ((current == null || intersection.T < current.T) && intersection.T <= maxDistance)
                         {
                             // A hit is accepted only if its point lies inside this leaf (with a
                             // 0.01 margin), because an entity spanning several leaves is stored in
@@ -499,8 +497,7 @@ namespace MirrorMatch
                 for (int i = 0; i < victoryBoard.Count; i++)
                 {
                     KeyValuePair<string, int> pair = victoryBoard.ElementAt(i);
-                    // Victories are labelled with the same "points" suffix as scores.
-                    result += pair.Key + ": " + pair.Value + " points\n";
+                    result += pair.Key + ": " + pair.Value + " victories\n";
                 }
                 return result;
             }

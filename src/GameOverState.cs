@@ -24,8 +24,7 @@ namespace MirrorMatch
 
 
             text = "Back to Main";
-            // The x position is derived from the window height, not its width.
-            Rectangle backToMainBoundingRect = new Rectangle(MirrorMatch.Instance.WindowHeight - 200, MirrorMatch.Instance.WindowHeight - 100, 110, 50);
+            Rectangle backToMainBoundingRect = new Rectangle(MirrorMatch.Instance.WindowWidth - 200, MirrorMatch.Instance.WindowHeight - 100, 110, 50);
             backToMainButton = new MenuButton(text, titleFont, colorBg, titleColor, backToMainBoundingRect);
 
             // Blocks the calling thread for half a second while the state is constructed.

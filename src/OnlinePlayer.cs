@@ -18,9 +18,9 @@ namespace MirrorMatch
         {
             base.onIntersection(ray, intersection);
 
-            // Base death handling has already reset health to MAX_HEALTH. This branch runs only
-            // when a hit leaves health at exactly 0.
-            if (this.health <= 0)
+            // Base death handling has already registered the victory and reset health to
+            // MAX_HEALTH; a hit that leaves health at exactly 0 is no death.
+            if (this.health < 0)
             {
                 this.scoreData.RegisterVictory(ray.OwnerID);
             }

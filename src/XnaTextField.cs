@@ -176,12 +176,10 @@ class XnaTextField
     public void SetBorderSize(int px)
     {
         this.borderSize = px;
-        // Grows the existing border rather than recomputing from bounds, so repeated calls keep
-        // widening it; SetPosition recomputes it from bounds.
-        this.borderBounds.X -= this.borderSize / 2;
-        this.borderBounds.Y -= this.borderSize / 2;
-        this.borderBounds.Width += this.borderSize;
-        this.borderBounds.Height += this.borderSize;
+        this.borderBounds.X = this.bounds.X - (this.borderSize / 2);
+        this.borderBounds.Y = this.bounds.Y - (this.borderSize / 2);
+        this.borderBounds.Width = this.bounds.Width + this.borderSize;
+        this.borderBounds.Height = this.bounds.Height + this.borderSize;
     }
 
     public void SetPosition(int x, int y)
@@ -267,9 +265,8 @@ class XnaTextField
             }
             this.prevState = keyboardState;
 
-            // Toggles only when total milliseconds hit a multiple of 500 exactly, so the caret
-            // blinks irregularly depending on frame timing.
-            if (gameTime.TotalGameTime.Milliseconds % 500 == 0)
+            // Toggles on the update that crosses each half second.
+            if (gameTime.TotalGameTime.Milliseconds % 500 < gameTime.ElapsedGameTime.TotalMilliseconds)
             {
                 if (caretIsVisible)
                     caretIsVisible = false;
