@@ -176,10 +176,8 @@ class XnaTextField
     public void SetBorderSize(int px)
     {
         this.borderSize = px;
-        this.borderBounds.X = this.bounds.X - (this.borderSize / 2);
-        this.borderBounds.Y = this.bounds.Y - (this.borderSize / 2);
-        this.borderBounds.Width = this.bounds.Width + this.borderSize;
-        this.borderBounds.Height = this.bounds.Height + this.borderSize;
+        // SetPosition recomputes the border from the bounds.
+        this.SetPosition(this.bounds.X, this.bounds.Y);
     }
 
     public void SetPosition(int x, int y)
