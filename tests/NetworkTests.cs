@@ -164,7 +164,7 @@ namespace MirrorMatch.Tests
             public StreamReader PeerIn;
             TcpListener peerListener;
             TcpClient peerAccepted;
-            double time;
+            int frame;
 
             public Match()
             {
@@ -194,8 +194,8 @@ namespace MirrorMatch.Tests
                 Send(this.PeerOut, line);
                 for (int i = 0; i < 200 && !applied(); i++)
                 {
-                    this.time += 16;
-                    this.State.Update(new GameTime(TimeSpan.FromMilliseconds(this.time), TimeSpan.FromMilliseconds(16)));
+                    this.frame++;
+                    this.State.Update(Frame(this.frame));
                     Thread.Sleep(5);
                 }
                 Assert.True(applied(), "not applied: " + line);
