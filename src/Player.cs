@@ -39,7 +39,7 @@ namespace MirrorMatch
 
 
         protected List<TailPoint> tail;
-        protected List<float> offsetLenght;
+        protected List<float> offsetLength;
         protected Path pathLeft;
         protected Path pathRight;
         protected Sprite laserSprite;
@@ -76,11 +76,11 @@ namespace MirrorMatch
             this.pathLeft = new Path();
             this.pathRight = new Path();
 
-            this.health = 100;
-            this.energy = 100;
+            this.health = MAX_HEALTH;
+            this.energy = MAX_ENERGY;
 
             this.collisionRadius = 13f;
-            this.offsetLenght = new List<float>();
+            this.offsetLength = new List<float>();
             this.offsetPoints = new List<Vector2>();
             this.tail = new List<TailPoint>();
             this.tail.Add(new TailPoint(Position, null));
@@ -91,8 +91,8 @@ namespace MirrorMatch
             {
                 this.tail.Add(new TailPoint(this.tail.ElementAt(i - 1).Position - direction * tailLength / nrOfEdges, this.tail.ElementAt(i - 1)));
                 // Holds one width per point i = 2..49, 48 values in all. Update reads them as
-                // offsetLenght[i - 2].
-                this.offsetLenght.Add(tailOffset / i);
+                // offsetLength[i - 2].
+                this.offsetLength.Add(tailOffset / i);
 
             }
         }
@@ -140,7 +140,7 @@ namespace MirrorMatch
                 // outline points then sit on either side of the point.
                 offsetDirection = new Vector2(offsetDirection.Y, -offsetDirection.X);
                 offsetDirection.Normalize();
-                offsetDirection *= this.offsetLenght.ElementAt(i - 2);
+                offsetDirection *= this.offsetLength.ElementAt(i - 2);
                 this.offsetPoints.Add(this.tail.ElementAt(i - 1).Position + offsetDirection);
                 this.offsetPoints.Add(this.tail.ElementAt(i - 1).Position - offsetDirection);
             }
@@ -171,7 +171,7 @@ namespace MirrorMatch
             }
 
             // The HUD expects ratios, for example health 85 gives 0.85.
-            this.hud.draw(this.Position, MirrorMatch.ScalingFactor, this.health / 100f, this.energy / 100f);
+            this.hud.draw(this.Position, MirrorMatch.ScalingFactor, this.health / MAX_HEALTH, this.energy / MAX_ENERGY);
         }
         /// <summary>
         /// Ray against circle test. It returns null when the ray starts outside and points away,
@@ -300,8 +300,7 @@ namespace MirrorMatch
             {
                 // Union drops lines that LineShape equality treats as duplicates, so shared lines
                 // appear once.
-                List<LineShape> rv = new List<LineShape>(this.pathLeft.PointsToLines.Union(pathRight.PointsToLines));
-                return rv;
+                return new List<LineShape>(this.pathLeft.PointsToLines.Union(pathRight.PointsToLines));
             }
         }
         public List<TailPoint> Tail
@@ -326,7 +325,7 @@ namespace MirrorMatch
         {
             // A quarter turn less than the direction angle, for example direction (1,0) gives
             // -π/2.
-            get { return (float)System.Math.Atan2(this.direction.Y, this.direction.X) - (float)Math.PI / 2; }
+            get { return (float)Math.Atan2(this.direction.Y, this.direction.X) - (float)Math.PI / 2; }
         }
 
         public bool UpdatePosition
