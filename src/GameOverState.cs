@@ -20,10 +20,7 @@ namespace MirrorMatch
             Color titleColor = new Color(0, 130, 255);
             Color colorBg = Color.White;
 
-            string text = "";
-
-
-            text = "Back to Main";
+            string text = "Back to Main";
             Rectangle backToMainBoundingRect = new Rectangle(MirrorMatch.Instance.WindowWidth - 200, MirrorMatch.Instance.WindowHeight - 100, 110, 50);
             backToMainButton = new MenuButton(text, titleFont, colorBg, titleColor, backToMainBoundingRect);
 

@@ -69,8 +69,7 @@ namespace MirrorMatch
 				localSpawnPosition = new Vector2(950, 950);
 				onlineSpawnPosition = new Vector2(50, 50);
 			}
-            var ids = new[] {localPlayerId, onlinePlayerId};
-	        scoreData = new ScoreData(ids);
+            scoreData = new ScoreData(localPlayerId, onlinePlayerId);
 
             localPlayer = new LocalPlayer(localSpawnPosition, localPlayerId, new HumanPcController(), scoreData);
             onlinePlayer = new OnlinePlayer(onlineSpawnPosition, onlinePlayerId, scoreData);
@@ -389,8 +388,8 @@ namespace MirrorMatch
                         );
 
                 spriteForOnlineRays.Draw(spriteBatch, startPoint, (float)Math.Atan2(
-                    (double)(endPoint.Y - startPoint.Y),
-                    (double)(endPoint.X - startPoint.X)));
+                    endPoint.Y - startPoint.Y,
+                    endPoint.X - startPoint.X));
             }
 
             if (hasConnection == false)

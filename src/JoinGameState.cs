@@ -84,7 +84,7 @@ namespace MirrorMatch
                 {
                     return;
                 }
-                IPHostEntry e = Dns.GetHostEntry(Dns.GetHostName());
+                Dns.GetHostEntry(Dns.GetHostName());
                 cleanupConnection = false;
 
                 this.NextState = new InMultiplayerGameState(client, connection, this.level, idTextField.GetText());

@@ -43,7 +43,7 @@ namespace MirrorMatch
 
         public float radian()
         {
-            return (float)Math.Atan2((double)(Destination.Y - Origin.Y), (double)(Destination.X - Origin.X));
+            return (float)Math.Atan2(Destination.Y - Origin.Y, Destination.X - Origin.X);
         }
 
         public Vector2 Center

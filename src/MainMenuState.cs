@@ -20,8 +20,6 @@ namespace MirrorMatch
             Color textcolour = Color.White;
 
             string text = "Ray Demo";
-            // The measured size is not used in any layout below.
-            Vector2 font_size = font.MeasureString(text);
             // Buttons share x = WindowWidth/2 - 55 and a 125x50 size. Rows are WindowHeight/8
             // scaled by 1, 1.7, 2.4 and 3.1, minus 25. On a 700-high window the tops are at 62,
             // 123, 185 and 246.
@@ -29,17 +27,14 @@ namespace MirrorMatch
             startGameButton = new MenuButton(text, font, textcolour, colour, rectangle);
 
             text = "Exit";
-            font_size = font.MeasureString(text);
             rectangle = new Rectangle(MirrorMatch.Instance.WindowWidth / 2 - 55, (int)(3.1f * MirrorMatch.Instance.WindowHeight / 8 - 25), 125, 50);
             exitButton = new MenuButton(text, font, textcolour, colour, rectangle);
 
             text = "Create Game";
-            font_size = font.MeasureString(text);
             rectangle = new Rectangle(MirrorMatch.Instance.WindowWidth / 2 - 55, (int)(2.4f * MirrorMatch.Instance.WindowHeight / 8 - 25), 125, 50);
             createGameButton = new MenuButton(text, font, textcolour, colour, rectangle);
 
             text = "Join Game";
-            font_size = font.MeasureString(text);
             rectangle = new Rectangle(MirrorMatch.Instance.WindowWidth / 2 - 55, (int)(1.7f * MirrorMatch.Instance.WindowHeight / 8 - 25), 125, 50);
             joinGameButton = new MenuButton(text, font, textcolour, colour, rectangle);
         }

@@ -24,8 +24,7 @@ namespace MirrorMatch
                 // Union removes duplicate segments by their equality, so a segment shared by both
                 // lists is kept once. The second list is currently always empty, so this yields
                 // the consecutive segments of the recorded points.
-                List<LineShape> lines = new List<LineShape>(pointsToLines(pointList).Union(pointsToLines(getPoints(0))));
-                return lines;
+                return new List<LineShape>(pointsToLines(pointList).Union(pointsToLines(getPoints(0))));
             }
         }
         private List<LineShape> pointsToLines(List<Vector2> pointList)

@@ -39,8 +39,7 @@ namespace MirrorMatch
         {
             get
             {
-                float radian = (float)Math.Atan2(Parent.Position.Y - Position.Y, Parent.Position.X - Position.X);
-                return radian; 
+                return (float)Math.Atan2(Parent.Position.Y - Position.Y, Parent.Position.X - Position.X);
             }
         }
 
