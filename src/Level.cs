@@ -99,10 +99,10 @@ namespace MirrorMatch
 
                             // An empty or missing d gives no shapes, and a stroke other than the
                             // two known colours gives no entities.
-                            List<Entity> entity = CreateEntitiesFromPath(d, stroke, id);
-                            if (entity.Count > 0)
+                            List<Entity> pathEntities = CreateEntitiesFromPath(d, stroke, id);
+                            if (pathEntities.Count > 0)
                             {
-                                level.Entities.AddRange(entity);
+                                level.Entities.AddRange(pathEntities);
                             }
                         }
                     }
