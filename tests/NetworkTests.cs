@@ -124,27 +124,34 @@ namespace MirrorMatch.Tests
         {
             JoinGameState state = null;
             bool stayedOnRefusal = false;
-            GameHost.Play((game, frame) =>
+            try
             {
-                if (frame == 1)
+                GameHost.Play((game, frame) =>
                 {
-                    state = new JoinGameState();
-                    state.LoadContent();
-                    Field<XnaTextField>(state, "ipTextField").SetText("::1");
-                    GameHost.MoveMouse(game, 10, game.WindowHeight - 10);
-                    GameHost.Xdo("keydown Return");
-                    return true;
-                }
-                state.Update(Frame(frame));
-                if (frame == 30)
-                {
-                    // The state listens on 1337 for IPv4 only, so ::1 refuses.
-                    stayedOnRefusal = state.NextState == null;
-                    Field<XnaTextField>(state, "ipTextField").SetText("127.0.0.1");
-                }
-                return state.NextState == null;
-            }, 120);
-            GameHost.Xdo("keyup Return");
+                    if (frame == 1)
+                    {
+                        state = new JoinGameState();
+                        state.LoadContent();
+                        Field<XnaTextField>(state, "ipTextField").SetText("::1");
+                        GameHost.MoveMouse(game, 10, game.WindowHeight - 10);
+                        GameHost.Xdo("keydown Return");
+                        return true;
+                    }
+                    state.Update(Frame(frame));
+                    if (frame == 30)
+                    {
+                        // The state listens on 1337 for IPv4 only, so ::1 refuses.
+                        stayedOnRefusal = state.NextState == null;
+                        Field<XnaTextField>(state, "ipTextField").SetText("127.0.0.1");
+                    }
+                    return state.NextState == null;
+                }, 120);
+            }
+            finally
+            {
+                // A held Return would reach the tests that follow.
+                GameHost.Xdo("keyup Return");
+            }
 
             Assert.True(stayedOnRefusal);
             Assert.IsType<InMultiplayerGameState>(state.NextState);
@@ -223,37 +230,44 @@ namespace MirrorMatch.Tests
                 commaCulture.NumberFormat.NumberDecimalSeparator = ",";
                 commaCulture.NumberFormat.NumberGroupSeparator = ".";
                 CultureInfo.CurrentCulture = commaCulture;
-                playersBefore = GameObjectManager.GetInstance().DynamicEntities.Count;
-                using (Match match = new Match())
+                try
                 {
-                    Player local = match.Player("localPlayer");
-                    Player online = match.Player("onlinePlayer");
-                    List<Vector2> ray = Field<List<Vector2>>(match.State, "recvPointList");
-                    local.Position = new Vector2(60.5f, 70);
-                    local.UpdatePosition = true;
+                    playersBefore = GameObjectManager.GetInstance().DynamicEntities.Count;
+                    using (Match match = new Match())
+                    {
+                        Player local = match.Player("localPlayer");
+                        Player online = match.Player("onlinePlayer");
+                        List<Vector2> ray = Field<List<Vector2>>(match.State, "recvPointList");
+                        local.Position = new Vector2(60.5f, 70);
+                        local.UpdatePosition = true;
 
-                    match.Receive("<move pos_x='300' pos_y='400'></move><dir x='0' y='1'></dir>" +
-                        "<ray start_x='1' start_y='2' end_x='3' end_y='4'></ray>" +
-                        "<hitplayer player_id='Master' hp='50'></hitplayer><score amount='12.5'></score>",
-                        () => match.Score.ScoreBoard["Slave"] == 12.5f);
-                    Assert.Equal(new Vector2(300, 400), online.Position);
-                    Assert.Equal(new Vector2(0, 1), online.Direction);
-                    Assert.Equal(new[] { new Vector2(1, 2), new Vector2(3, 4) }, ray);
-                    Assert.Equal(50f, local.Health);
+                        match.Receive("<move pos_x='300' pos_y='400'></move><dir x='0' y='1'></dir>" +
+                            "<ray start_x='1' start_y='2' end_x='3' end_y='4'></ray>" +
+                            "<hitplayer player_id='Master' hp='50'></hitplayer><score amount='12.5'></score>",
+                            () => match.Score.ScoreBoard["Slave"] == 12.5f);
+                        Assert.Equal(new Vector2(300, 400), online.Position);
+                        Assert.Equal(new Vector2(0, 1), online.Direction);
+                        Assert.Equal(new[] { new Vector2(1, 2), new Vector2(3, 4) }, ray);
+                        Assert.Equal(50f, local.Health);
 
-                    local.Position = new Vector2(60, 70);
-                    match.Receive("<raystop></raystop><death player_id='Master'></death>", () => ray.Count == 0);
-                    Assert.Equal(new Vector2(50, 50), local.Position);
-                    Assert.Equal(100f, local.Health);
-                    Assert.Equal(1, match.Score.VictoryBoard["Slave"]);
+                        local.Position = new Vector2(60, 70);
+                        match.Receive("<raystop></raystop><death player_id='Master'></death>", () => ray.Count == 0);
+                        Assert.Equal(new Vector2(50, 50), local.Position);
+                        Assert.Equal(100f, local.Health);
+                        Assert.Equal(1, match.Score.VictoryBoard["Slave"]);
 
-                    string sent = match.PeerIn.ReadLine();
-                    Assert.Contains("<move pos_x='60.5' pos_y='70'></move>", sent);
-                    Assert.Contains("<raystop></raystop>", sent);
-                    Assert.Contains("<score amount='0'></score>", sent);
+                        string sent = match.PeerIn.ReadLine();
+                        Assert.Contains("<move pos_x='60.5' pos_y='70'></move>", sent);
+                        Assert.Contains("<raystop></raystop>", sent);
+                        Assert.Contains("<score amount='0'></score>", sent);
+                    }
+                    playersAfter = GameObjectManager.GetInstance().DynamicEntities.Count;
                 }
-                playersAfter = GameObjectManager.GetInstance().DynamicEntities.Count;
-                CultureInfo.CurrentCulture = before;
+                finally
+                {
+                    // The game thread serves the tests that follow.
+                    CultureInfo.CurrentCulture = before;
+                }
             });
 
             Assert.Equal(playersBefore, playersAfter);
